@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class GameSystemManager : MonoBehaviour
+{
+    void Start()
+    {
+        Application.targetFrameRate = 60;
+    }
+}

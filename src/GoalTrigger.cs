@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class GoalTrigger : MonoBehaviour
+{
+    void OnTriggerEnter(Collider other)
+    {
+        if (other.CompareTag("Player"))
+        {
+            ClearManager.Instance?.ShowClear();
+        }
+    }
+}
