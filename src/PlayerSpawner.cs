@@ -36,6 +36,7 @@ public class PlayerSpawner : MonoBehaviour
         if (tpsCamera != null)
             tpsCamera.enabled = true;
 
+        SeveredHeadPart.DestroyAll();
         var spawned = Instantiate(playerPrefab, spawnPoint.position, spawnPoint.rotation);
 
         if (tpsCamera != null)
