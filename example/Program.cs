@@ -95,6 +95,8 @@ SceneManager.AddScene(() =>
     root.SetActive(true);
 });
 SceneManager.LoadScene(0);
+// The load takes place at the end of a frame: one frame of no time loads the scene before the input starts.
+Engine.Step(0f);
 
 int frame = 0;
 string line;
