@@ -61,12 +61,6 @@ namespace UnityEngine
             }
             return found.ToArray();
         }
-
-        public static T FindObjectOfType<T>() where T : Object
-        {
-            var all = FindObjectsOfType<T>();
-            return all.Length > 0 ? all[0] : null;
-        }
     }
 
     public sealed class GameObject : Object
@@ -86,11 +80,6 @@ namespace UnityEngine
         public GameObject(string name) : this(name, new Transform())
         {
             activeCached = true;
-        }
-
-        public GameObject(string name, params Type[] types) : this(name)
-        {
-            foreach (var t in types) AddComponent(t);
         }
 
         internal GameObject(string name, Transform t)
@@ -292,12 +281,7 @@ namespace UnityEngine
         {
             owner = this, method = methodName, due = Time.timeAsDouble + time,
         });
-
-        public void CancelInvoke() => Engine.invokes.RemoveAll(i => i.owner == this);
     }
 
-    public class ScriptableObject : Object
-    {
-        public static T CreateInstance<T>() where T : ScriptableObject => (T)Activator.CreateInstance(typeof(T), true);
-    }
+    public class ScriptableObject : Object { }
 }

@@ -64,7 +64,6 @@ namespace UnityEngine
             bounds = b;
         }
 
-        public void RecalculateNormals() { }
         public void MarkDynamic() { }
 
         public void Clear()
@@ -199,8 +198,6 @@ namespace UnityEngine
             set { shared = (Material[])value.Clone(); instanced = true; }
         }
 
-        public Material material => materials.Length > 0 ? materials[0] : null;
-
         public void GetPropertyBlock(MaterialPropertyBlock dest, int materialIndex)
         {
             dest.Clear();
@@ -307,14 +304,12 @@ namespace UnityEngine
     public class ParticleSystem : Component
     {
         public float duration = 5f;
-        public bool loop;
         public bool playOnAwake = true;
         [NonSerialized] float startTime = float.NegativeInfinity;
 
-        public bool isPlaying => loop ? startTime > float.NegativeInfinity : Time.time - startTime < duration;
+        public bool isPlaying => Time.time - startTime < duration;
 
         public void Play() => startTime = Time.time;
-        public void Stop() => startTime = float.NegativeInfinity;
 
         internal override void EngineAwake() { if (playOnAwake) Play(); }
     }
