@@ -182,16 +182,8 @@ namespace UnityEngine
             contacts.Clear();
         }
 
-        static List<Collider> Live()
-        {
-            var list = new List<Collider>();
-            foreach (var go in Engine.objects.ToArray())
-            {
-                if (go.destroyed || !go.activeInHierarchy) continue;
-                foreach (var c in go.components) if (c is Collider col && col.enabled && !col.destroyed) list.Add(col);
-            }
-            return list;
-        }
+        /// <summary>The enabled colliders of active objects.</summary>
+        static List<Collider> Live() => new List<Collider>(Array.FindAll(Object.FindObjectsOfType<Collider>(), c => c.enabled));
 
         static bool Accepts(Collider c, int layerMask, QueryTriggerInteraction q)
         {
@@ -204,16 +196,19 @@ namespace UnityEngine
         internal static void SendContacts()
         {
             var live = Live();
+            // Each collider's bounds and body are found once per frame, not once per pair.
+            var bounds = live.ConvertAll(c => c.bounds);
+            var bodies = live.ConvertAll(c => c.attachedRigidbody);
             var now = new HashSet<(Collider, Collider)>();
             for (int i = 0; i < live.Count; i++)
                 for (int j = i + 1; j < live.Count; j++)
                 {
                     Collider a = live[i], b = live[j];
                     if (a.gameObject == b.gameObject || ignored.Contains((a, b))) continue;
-                    Rigidbody ra = a.attachedRigidbody;
-                    if (ra != null && ra == b.attachedRigidbody) continue;
-                    if (a.bounds.Intersects(b.bounds)) now.Add((a, b));
+                    if (bodies[i] != null && bodies[i] == bodies[j]) continue;
+                    if (bounds[i].Intersects(bounds[j])) now.Add((a, b));
                 }
+            var liveSet = new HashSet<Collider>(live);
             foreach (var (a, b) in now)
             {
                 if (contacts.Contains((a, b))) continue;
@@ -231,7 +226,7 @@ namespace UnityEngine
             }
             foreach (var (a, b) in contacts)
             {
-                if (now.Contains((a, b)) || !a || !b || !live.Contains(a) || !live.Contains(b)) continue;
+                if (now.Contains((a, b)) || !a || !b || !liveSet.Contains(a) || !liveSet.Contains(b)) continue;
                 if (!(a.isTrigger || b.isTrigger)) continue;
                 Engine.SendToObject(a.gameObject, "OnTriggerExit", b);
                 Engine.SendToObject(b.gameObject, "OnTriggerExit", a);

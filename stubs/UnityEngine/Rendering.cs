@@ -87,9 +87,20 @@ namespace UnityEngine
         internal readonly HashSet<string> properties = new HashSet<string>();
         static Dictionary<string, Shader> found;
 
-        public static int PropertyToID(string name) => ids.TryGetValue(name, out int id) ? id : ids[name] = ids.Count + 1;
         static readonly Dictionary<string, int> ids = new Dictionary<string, int>();
-        internal static string NameOf(int id) { foreach (var p in ids) if (p.Value == id) return p.Key; return null; }
+        static readonly List<string> names = new List<string>();
+
+        public static int PropertyToID(string name)
+        {
+            if (!ids.TryGetValue(name, out int id))
+            {
+                names.Add(name);
+                ids[name] = id = names.Count;
+            }
+            return id;
+        }
+
+        internal static string NameOf(int id) => names[id - 1];
 
         /// <summary>The shader that a .shader file beside the program declares under that name, else null.</summary>
         public static Shader Find(string name)
@@ -143,11 +154,9 @@ namespace UnityEngine
         public void SetColor(string n, Color c) => colors[n] = c;
         public void SetColor(int id, Color c) => SetColor(Shader.NameOf(id), c);
         public Color GetColor(string n) => colors.TryGetValue(n, out var c) ? c : Color.white;
-        public Color GetColor(int id) => GetColor(Shader.NameOf(id));
         public void SetFloat(string n, float v) => floats[n] = v;
         public void SetFloat(int id, float v) => SetFloat(Shader.NameOf(id), v);
         public float GetFloat(string n) => floats.TryGetValue(n, out var v) ? v : 0f;
-        public float GetFloat(int id) => GetFloat(Shader.NameOf(id));
         public void SetTextureOffset(string n, Vector2 offset) => offsets[n] = offset;
         public Vector2 GetTextureOffset(string n) => offsets.TryGetValue(n, out var v) ? v : Vector2.zero;
 
