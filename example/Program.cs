@@ -56,12 +56,14 @@ SceneManager.AddScene(() =>
     retry.fGauge = Child("FGauge", deathPanel, Vector3.zero).AddComponent<Image>();
     retry.rGauge = Child("RGauge", deathPanel, Vector3.zero).AddComponent<Image>();
 
-    GameObject cam = Child("Main Camera", root, Vector3.zero);
+    // TPSCamera moves the rig; the Main Camera sits at its local zero, where the spawner and the death sequence put it back.
+    GameObject cameraRig = Child("CameraRig", root, Vector3.zero);
+    GameObject cam = Child("Main Camera", cameraRig, Vector3.zero);
     cam.tag = "MainCamera";
     cam.AddComponent<Camera>();
     PlayerSpawner spawner = Child("PlayerSpawner", root, Vector3.zero).AddComponent<PlayerSpawner>();
     spawner.playerPrefab = player;
-    spawner.tpsCamera = cam.AddComponent<TPSCamera>();
+    spawner.tpsCamera = cameraRig.AddComponent<TPSCamera>();
 
     // The stage: its spawn point, a trap circling on the way forward, and the goal to the right of it.
     GameObject stage = Child("Stage01", root, Vector3.zero);

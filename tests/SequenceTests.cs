@@ -29,16 +29,17 @@ public class SequenceTests
 
     static void SetStage(int stage) => typeof(StageSpawnTrigger).GetProperty("CurrentStage").SetValue(null, stage);
 
-    // Under an inactive root: the main camera with a TPSCamera, and the spawner.
+    // Under an inactive root: the camera rig with a TPSCamera, the main camera its child, and the spawner.
     static PlayerSpawner Scene(out GameObject root)
     {
         root = new GameObject("Scene");
         root.SetActive(false);
-        var cam = Go("Main Camera", root);
+        var rig = Go("CameraRig", root);
+        var cam = Go("Main Camera", rig);
         cam.tag = "MainCamera";
         cam.AddComponent<Camera>();
         var spawner = Go("Spawner", root).AddComponent<PlayerSpawner>();
-        spawner.tpsCamera = cam.AddComponent<TPSCamera>();
+        spawner.tpsCamera = rig.AddComponent<TPSCamera>();
         return spawner;
     }
 
@@ -58,7 +59,6 @@ public class SequenceTests
         var spawner = Scene(out var root);
         var tps = spawner.tpsCamera;
         tps.enabled = false;
-        tps.gameObject.AddComponent<RagdollCamera>();
         spawner.playerPrefab = Go("Player", root);
         spawner.playerPrefab.SetActive(false);
         spawner.spawnPoint = Go("Spawn", root).transform;
@@ -76,6 +76,9 @@ public class SequenceTests
         Run(1.5f);
         Assert.True(ds.motionPlayer.activeSelf && retry.IsDead && !timer.IsRunning);
 
+        var cam = Camera.main.transform;
+        cam.gameObject.AddComponent<RagdollCamera>();
+        cam.localPosition = Vector3.one;
         spawner.Spawn();
         var player = tps.target.gameObject;
         Assert.True(player != spawner.playerPrefab && player.activeSelf && tps.enabled && !retry.IsDead && !retry.deathPanel.activeSelf);
@@ -83,7 +86,8 @@ public class SequenceTests
         Assert.True(player.transform.rotation == spawner.spawnPoint.rotation);
         Assert.True(timer.IsRunning && timer.Remaining == 1f);
         Run(0.5f);
-        Assert.True(tps.GetComponent<RagdollCamera>() == null && !ds.motionPlayer.activeSelf);
+        Assert.True(cam.GetComponent<RagdollCamera>() == null && !ds.motionPlayer.activeSelf);
+        Near(Vector3.zero, cam.localPosition);
     }
 
     [Fact]
