@@ -29,7 +29,7 @@ namespace VRMSlice
         private readonly Dictionary<string, Dictionary<Vector3, string>> capturedSkinWeights =
             new Dictionary<string, Dictionary<Vector3, string>>();
 
-        // Awake ではなく Start：TurboSlicer の複製は Start の前に SlicedPartRagdoll が止める
+        // Awake ではなく Start：TurboSlicer の複製は Start の前に handleSlice が止める
         void Start()
         {
             if (animator == null) animator = GetComponentInChildren<Animator>();
@@ -138,9 +138,11 @@ namespace VRMSlice
 
             foreach (GameObject part in results)
             {
-                // ラグドールにできない断片は一つの剛体として落とす
+                // ラグドールにできない断片は、複製のスクリプトと Animator を止めて一つの剛体として落とす
                 if (!SlicedPartRagdoll.TryBuild(part, animator, capturedSkinWeights, minimumBones, settings))
                 {
+                    foreach (MonoBehaviour mb in part.GetComponentsInChildren<MonoBehaviour>(true)) if (mb != null) mb.enabled = false;
+                    foreach (Animator anim in part.GetComponentsInChildren<Animator>(true)) anim.enabled = false;
                     var rb = part.AddComponent<Rigidbody>();
                     rb.mass = slicedMass;
                     rb.drag = slicedDrag;
