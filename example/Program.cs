@@ -45,7 +45,7 @@ SceneManager.AddScene(() =>
     capsule.radius = 0.3f;
     player.AddComponent<Rigidbody>();
     PlayerController controller = player.AddComponent<PlayerController>();
-    controller.speed = 0.05f;
+    controller.speed = 3f;
     controller.anim = Rig(player);
     controller.operationUI = operationUI;
     player.AddComponent<PlayerRagdoll>();

@@ -104,7 +104,7 @@ public class HitSEController : MonoBehaviour
             // The audio source's object is detached first so it is not destroyed with the parent
             // 0.1 s later and the sound can finish.
             audioSource.transform.parent = null;
-            Destroy(audioSource, 5.0f);
+            Destroy(audioSource.gameObject, 5.0f);
             Destroy(this.gameObject.transform.parent.gameObject, 0.1f);
         }
 
@@ -117,7 +117,7 @@ public class HitSEController : MonoBehaviour
             if(DellCount >= 3 )
             {
                 audioSource.transform.parent = null;
-                Destroy(audioSource, 5.0f);
+                Destroy(audioSource.gameObject, 5.0f);
                 Destroy(this.gameObject.transform.parent.gameObject, 0.1f);
             }
         }

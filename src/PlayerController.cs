@@ -139,7 +139,7 @@ public class PlayerController : MonoBehaviour
             if (moveBlockTimer <= 0f)
             {
                 //向いた方向に移動する
-                transform.Translate(Vector3.forward * speed * speedAdj);
+                transform.Translate(Vector3.forward * speed * speedAdj * Time.deltaTime);
             }
             
 

@@ -43,7 +43,7 @@ public class PlayerTests
         var capsule = player.AddComponent<CapsuleCollider>();
         capsule.center = Vector3.up;
         var pc = player.AddComponent<PlayerController>();
-        pc.speed = 1f;
+        pc.speed = 60f;
         pc.anim = player.AddComponent<Animator>();
         pc.operationUI = new GameObject("OperationUI");
         pc.operationUI.SetActive(false);
@@ -55,11 +55,11 @@ public class PlayerTests
         Assert.True(pc.operationUI.activeSelf && pc.anim.GetBool("walk"));
         Input.SetKey(KeyCode.W, false);
         Input.SetKey(KeyCode.D, true);
-        Engine.Step(1f / 60f);
-        Assert.True((t.position - new Vector3(1f, 0f, -1f)).magnitude < 1e-4f);
+        Engine.Step(1f / 30f);
+        Assert.True((t.position - new Vector3(1f, 0f, -2f)).magnitude < 1e-4f);
         Input.SetKey(KeyCode.D, false);
         Input.SetKey(KeyCode.A, true);
-        Engine.Step(1f / 60f);
+        Engine.Step(1f / 30f);
         Assert.True((t.position - new Vector3(1f, 0f, 0f)).magnitude < 1e-4f);
 
         Input.SetKey(KeyCode.LeftShift, true);

@@ -319,7 +319,7 @@ public class SequenceTests
         player.AddComponent<CapsuleCollider>().center = Vector3.up;
         player.AddComponent<Rigidbody>();
         var pc = player.AddComponent<PlayerController>();
-        pc.speed = 0.05f;
+        pc.speed = 3f;
         pc.anim = player.AddComponent<Animator>();
         pc.operationUI = Go("OperationUI", root);
         root.SetActive(true);

@@ -103,6 +103,20 @@ public class SlicingTests
         Engine.Step(1f / 60f);
         Assert.True(next != null);
         Assert.Equal(3, Object.FindObjectsOfType<Animator>().Length);
+
+        // 一つのメッシュを別の位置の二つのフィルタが使っても、それぞれその位置に描かれる
+        GameObject piece = Rig.Humanoid("Piece");
+        var shared = new Mesh { vertices = new[] { Vector3.zero, Vector3.up, Vector3.right }, triangles = new[] { 0, 1, 2 } };
+        foreach (var at in new[] { HumanBodyBones.Head, HumanBodyBones.LeftFoot })
+        {
+            var go = new GameObject("Shared");
+            go.transform.SetParent(Rig.Bone(piece, at), false);
+            go.AddComponent<MeshFilter>().sharedMesh = shared;
+            go.AddComponent<MeshRenderer>();
+        }
+        Assert.True(SlicedPartRagdoll.TryBuild(piece, piece.GetComponentInChildren<Animator>(), null, 1, RagdollBuilder.Settings.Default));
+        foreach (var skin in piece.GetComponentsInChildren<SkinnedMeshRenderer>())
+            Assert.Equal(skin.bones[0].worldToLocalMatrix * skin.transform.localToWorldMatrix, skin.sharedMesh.bindposes[0]);
     }
 
     static GameObject Player(bool skinned)

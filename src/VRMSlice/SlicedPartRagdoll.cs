@@ -186,8 +186,9 @@ namespace VRMSlice
                 for (int i = 0; i < bones.Length; i++)
                     bindPoses[i] = bones[i].worldToLocalMatrix * localToWorld;
 
-                // Written into the shared mesh, so every other filter using the same mesh sees
-                // these weights too.
+                // Written into a copy, so another filter sharing the mesh keeps its own weights
+                // and bind poses.
+                mesh = Object.Instantiate(mesh);
                 mesh.boneWeights = weights;
                 mesh.bindposes = bindPoses;
 

@@ -44,7 +44,7 @@ namespace VRMSlice
 
             Vector3 euler = transform.rotation.eulerAngles;
             currentYaw   = euler.y;
-            currentPitch = euler.x;
+            currentPitch = euler.x > 180f ? euler.x - 360f : euler.x;
         }
 
         void Update()
@@ -121,7 +121,7 @@ namespace VRMSlice
 
             Vector3 euler = initialRotation.eulerAngles;
             currentYaw   = euler.y;
-            currentPitch = euler.x;
+            currentPitch = euler.x > 180f ? euler.x - 360f : euler.x;
         }
     }
 }
