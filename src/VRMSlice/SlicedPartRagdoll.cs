@@ -41,12 +41,12 @@ namespace VRMSlice
             Dictionary<HumanBodyBones, Transform> boneTransforms = new Dictionary<HumanBodyBones, Transform>();
             foreach (var bone in RagdollBuilder.Bones)
             {
-                Transform sourceBone = sourceAnimator.GetBoneTransform(bone.Item1);
+                Transform sourceBone = sourceAnimator.GetBoneTransform(bone.bone);
                 if (sourceBone == null) continue;
                 // Humanoid bones not under this part are skipped, so a forearm piece finds only
                 // the arm bones it holds.
                 if (!byName.TryGetValue(sourceBone.name, out Transform partBone) || partBone == null) continue;
-                boneTransforms[bone.Item1] = partBone;
+                boneTransforms[bone.bone] = partBone;
             }
 
             if (boneTransforms.Count < minimumBones) return false;
@@ -256,15 +256,15 @@ namespace VRMSlice
             foreach (var bone in RagdollBuilder.Bones)
             {
                 // A bone without a parent gives no edge, only the point segment below.
-                if (bone.Item2 == HumanBodyBones.LastBone) continue;
-                if (!boneTransforms.TryGetValue(bone.Item1, out Transform child)) continue;
-                if (!boneTransforms.TryGetValue(bone.Item2, out Transform parent)) continue;
+                if (bone.parent == HumanBodyBones.LastBone) continue;
+                if (!boneTransforms.TryGetValue(bone.bone, out Transform child)) continue;
+                if (!boneTransforms.TryGetValue(bone.parent, out Transform parent)) continue;
 
                 segments.Add(new Segment
                 {
                     a = parent.position,
                     b = child.position,
-                    boneIndex = indexOf[bone.Item2],
+                    boneIndex = indexOf[bone.parent],
                 });
             }
             foreach (var pair in boneTransforms)
