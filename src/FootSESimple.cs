@@ -44,9 +44,9 @@ public class FootSESimple : MonoBehaviour
 
         if (clip == null) return;
 
-        float randomi = volume/5;
+        float step = volume/5;
         audioSource.pitch = Random.Range(pitch - 0.15f, pitch + 0.15f);
-        audioSource.volume = Random.Range(volume - randomi, volume + randomi);
+        audioSource.volume = Random.Range(volume - step, volume + step);
 
         audioSource.PlayOneShot(clip);
     }

@@ -118,15 +118,15 @@ public class PlayMotionSelecter : MonoBehaviour
             }
         }
 
-        var animNote = P_Con.aIController.AttackAnim;
-        float speed = animNote.speed;
+        var attackAnim = P_Con.aIController.AttackAnim;
+        float speed = attackAnim.speed;
         if (Input.GetKey(KeyCode.W))
         {
             // Held W or S changes speed by 0.01 per frame, so the rate follows frame rate. Speed
             // stays roughly within 0.6 to 2.5.
             if (speed < 2.5f)
             {
-                animNote.speed += 0.01f;
+                attackAnim.speed += 0.01f;
             }
         }
         else
@@ -134,7 +134,7 @@ public class PlayMotionSelecter : MonoBehaviour
         {
             if (speed > 0.6f)
             {
-                animNote.speed -= 0.01f;
+                attackAnim.speed -= 0.01f;
             }
         }
 

@@ -122,8 +122,8 @@ public class PlayerRagdoll : MonoBehaviour
         if (cam != null)
         {
             var hipsBone = anim.GetBoneTransform(HumanBodyBones.Hips);
-            var cl = cam.gameObject.AddComponent<RagdollCamera>();
-            cl.target = hipsBone != null ? hipsBone : transform;
+            var ragdollCam = cam.gameObject.AddComponent<RagdollCamera>();
+            ragdollCam.target = hipsBone != null ? hipsBone : transform;
         }
     }
 }
