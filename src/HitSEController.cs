@@ -124,7 +124,7 @@ public class HitSEController : MonoBehaviour
 
         if (EF)
         {
-            GameObject Ef = Instantiate(EF.gameObject, point, Quaternion.identity); ;
+            GameObject Ef = Instantiate(EF.gameObject, point, Quaternion.identity);
             if (Ef)
             {
                 Ef.SetActive(true);

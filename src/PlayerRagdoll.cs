@@ -108,13 +108,12 @@ public class PlayerRagdoll : MonoBehaviour
         }
 
         // 初速。0 なら与えない。
-        var impulse = pendingImpulse;
-        if (impulse != Vector3.zero)
+        if (pendingImpulse != Vector3.zero)
         {
             foreach (var kv in transforms)
             {
                 var rb = kv.Value.GetComponent<Rigidbody>();
-                if (rb != null) rb.velocity = impulse;
+                if (rb != null) rb.velocity = pendingImpulse;
             }
         }
         if (!attachRagdollCamera) yield break;
