@@ -1,6 +1,6 @@
 using UnityEngine;
 
-// このオブジェクトが見えなくなった (無効になった) 瞬間に designated 効果音を鳴らす。
+// このオブジェクトが見えなくなった (無効になった) 瞬間に、指定した効果音を鳴らす。
 public class SoundOnHide : MonoBehaviour
 {
     [Tooltip("鳴らす AudioSource (このオブジェクトの外に置く)")]
